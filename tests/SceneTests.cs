@@ -77,11 +77,11 @@ public class SceneTests
     {
         string red = Positions(AgentController.SideEnum.Red);
         Scene.Click(11, 1);
-        Scene.Click(1, 5);
+        Scene.Click(3, 5);
         Scene.Click(3, 4);
         Assert.Equal(LaidOut, Scene.Board(world));
         Scene.Click(2, 4);
-        Assert.Equal("White12", world.Squares[4 * 8 + 2].Checkers.name);
+        Assert.Equal("White13", world.Squares[4 * 8 + 2].Checkers.name);
         Assert.NotEqual(red, Positions(AgentController.SideEnum.Red));
         Assert.StartsWith("Red", File.ReadAllLines("trace.txt").Single());
     }
