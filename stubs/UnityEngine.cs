@@ -29,7 +29,6 @@ namespace UnityEngine
         {
             GameObject copy = new GameObject(original.name + "(Clone)") { tag = original.tag };
             copy.transform.parent = parent;
-            copy.transform.position = original.transform.position;
             foreach (Component component in original.Components)
             {
                 Component clone = (Component)component.MemberwiseClone();

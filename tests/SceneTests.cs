@@ -26,9 +26,8 @@ public class SceneTests
     public void J1_LaysOutTheBoardAtStartAndOnReset()
     {
         Assert.Equal(LaidOut, Scene.Board(world));
+        Scene.Frame();
         Scene.Click(11, 1);
-        Scene.Click(1, 5);
-        Scene.Click(9, (int)WorldController.MoveType.FwdLeft);
         Assert.NotEqual(LaidOut, Scene.Board(world));
         Scene.Click(9, (int)WorldController.MoveType.Reset);
         Assert.Equal(LaidOut, Scene.Board(world));

@@ -103,10 +103,6 @@ public class WorldController : MonoBehaviour
 
     private void Place(CheckersController piece, SquareController square)
     {
-        if (piece.CurrentSquare != null)
-        {
-            piece.CurrentSquare.Checkers = null;
-        }
         piece.CurrentSquare = square;
         square.Checkers = piece;
         piece.transform.position = new Vector3(square.Col, 1, square.Row);
@@ -166,6 +162,7 @@ public class WorldController : MonoBehaviour
             jumped.Checkers = null;
             if (piece.IsRed) { this.RedScoreCount++; } else { this.WhiteScoreCount++; }
         }
+        piece.CurrentSquare.Checkers = null;
         this.Place(piece, target);
         return MoveReturn.OK;
     }
