@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine), not Unity's code: only the members that the scripts and
-// examples/Scene call. The scene is the list of GameObjects; an inactive one is out of it (not found, not
-// hit, not updated) and stands in for a prefab asset. The camera looks straight down on the board: screen
+// examples/Scene call. The scene is the list of GameObjects; an inactive one is not found, hit or updated,
+// and a prefab asset is an object taken out of the list. The camera looks straight down on the board: screen
 // point (x, y) is world (x, z), and a collider covers the unit square around its position.
 using System;
 using System.Collections.Generic;
@@ -24,10 +24,11 @@ namespace UnityEngine
                 .SelectMany(g => g.Components.Prepend<Object>(g)).OfType<T>().ToArray();
         }
 
-        // An active copy of the prefab under the parent, with copies of its components and their fields.
+        // A copy of the prefab under the parent, active as it is, with copies of its components and their fields.
         public static GameObject Instantiate(GameObject original, Transform parent)
         {
             GameObject copy = new GameObject(original.name + "(Clone)") { tag = original.tag };
+            copy.SetActive(original.activeSelf);
             copy.transform.parent = parent;
             foreach (Component component in original.Components)
             {

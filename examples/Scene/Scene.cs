@@ -70,10 +70,11 @@ public static class Scene
         return component;
     }
 
+    // A prefab asset: active, as its clones must be, and out of the scene.
     private static GameObject Prefab<T>(string name) where T : Component, new()
     {
         GameObject prefab = Clickable<T>(name, 0, 0).gameObject;
-        prefab.SetActive(false);
+        GameObject.All.Remove(prefab);
         return prefab;
     }
 
