@@ -36,8 +36,7 @@ public class AgentController : Agent
 
     private void InitGrids()
     {
-        ISensor sezz = CallMethodInternal((StackingSensor)CallMethodInternal(this)[0]);
-        gridSensorBase = (GridSensorBase) sezz;
+        gridSensorBase = (GridSensorBase)CallMethodInternal((StackingSensor)CallMethodInternal(this)[0]);
     }
 
     public void WriteSensorGrid()
@@ -94,16 +93,14 @@ public class AgentController : Agent
     {
         System.Type type = typeof(GridSensorBase);
         var field = type.GetField("m_PerceptionBuffer", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-        var val = field.GetValue(obj);
-        return ((float[])val);
+        return (float[])field.GetValue(obj);
     }
 
     public static List<ISensor> CallMethodInternal(Agent obj)
     {
         System.Type type = typeof(Agent);
         var field = type.GetField("sensors", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-        var val = field.GetValue(obj);
-        return ((List<ISensor>)val);
+        return (List<ISensor>)field.GetValue(obj);
     }
 
     
@@ -111,8 +108,7 @@ public class AgentController : Agent
     {
         System.Type type = typeof(StackingSensor);
         var field = type.GetField("m_WrappedSensor", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-        var val = field.GetValue(obj);
-        return ((ISensor)val);
+        return (ISensor)field.GetValue(obj);
     }
 
     public static T CreateInstance<T>(params object[] args)
@@ -214,9 +210,7 @@ public class AgentController : Agent
 
     public override void OnActionReceived(ActionBuffers actionBuffers)
     {
-        ActionSegment<int> iset = actionBuffers.DiscreteActions;
-
-        int nnMove = iset[0];
+        int nnMove = actionBuffers.DiscreteActions[0];
         int checkerIndex = nnMove / 8;
         int move = nnMove % 8;
         CheckersController moverChecker = this.worldController.ColorCheckers(this.side)[checkerIndex];

@@ -84,8 +84,7 @@ public class PlayTests : MonoBehaviour
 
     private bool MoveTest(int index, WorldController.MoveType moveType, WorldController.MoveReturn moveReturn)
     {
-        CheckersController checker = w.Checkers[index];
-        w.CurrentPiece = checker;
+        w.CurrentPiece = w.Checkers[index];
         WorldController.MoveReturn ret = w.Move(moveType);
         if (ret == moveReturn)
         {
