@@ -36,7 +36,7 @@ public class AgentController : Agent
 
     private void InitGrids()
     {
-        gridSensorBase = (GridSensorBase)CallMethodInternal((StackingSensor)CallMethodInternal(this)[0]);
+        gridSensorBase = (GridSensorBase)GetWrappedSensor((StackingSensor)GetSensors(this)[0]);
     }
 
     public void WriteSensorGrid()
@@ -48,7 +48,7 @@ public class AgentController : Agent
 
         if (gridSensorBase == null) { InitGrids(); }
 
-        float[] grid = CallMethodInternal(gridSensorBase);
+        float[] grid = GetPerceptionBuffer(gridSensorBase);
 
         WriteSensorSection(grid);
     }
@@ -89,14 +89,14 @@ public class AgentController : Agent
         UnityEngine.Debug.Log(side.ToString() + " count=" + count);
     }
 
-    public static float[] CallMethodInternal(GridSensorBase obj)
+    public static float[] GetPerceptionBuffer(GridSensorBase obj)
     {
         System.Type type = typeof(GridSensorBase);
         var field = type.GetField("m_PerceptionBuffer", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
         return (float[])field.GetValue(obj);
     }
 
-    public static List<ISensor> CallMethodInternal(Agent obj)
+    public static List<ISensor> GetSensors(Agent obj)
     {
         System.Type type = typeof(Agent);
         var field = type.GetField("sensors", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
@@ -104,7 +104,7 @@ public class AgentController : Agent
     }
 
     
-    public static ISensor CallMethodInternal(StackingSensor obj)
+    public static ISensor GetWrappedSensor(StackingSensor obj)
     {
         System.Type type = typeof(StackingSensor);
         var field = type.GetField("m_WrappedSensor", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
