@@ -5,7 +5,7 @@ public class PlayTests : MonoBehaviour
     bool first = true;
     int testsPassed = 0;
     int testsFailed = 0;
-    private WorldController w;
+    private WorldController worldController;
 
     void Update()
     {
@@ -13,7 +13,7 @@ public class PlayTests : MonoBehaviour
         if (first)
         {
             first = false;
-            w = FindObjectOfType<WorldController>();
+            worldController = FindObjectOfType<WorldController>();
 
             /*
             0  X  1  X  2  X  3  X   
@@ -78,14 +78,14 @@ public class PlayTests : MonoBehaviour
         int index = row * 4 + col;
         if (index < 0 || index > 31) { return null; }
 
-        return w.Squares[index];
+        return worldController.Squares[index];
     }
 
 
     private bool MoveTest(int index, WorldController.MoveType moveType, WorldController.MoveReturn moveReturn)
     {
-        w.CurrentPiece = w.Checkers[index];
-        WorldController.MoveReturn ret = w.Move(moveType);
+        worldController.CurrentPiece = worldController.Checkers[index];
+        WorldController.MoveReturn ret = worldController.Move(moveType);
         if (ret == moveReturn)
         {
             this.testsPassed++;
