@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
-// The jobs of JOBS.md, through the scene that examples/Scene builds and its clicks and frames.
+// What a person and the agents do, through the scene that examples/Scene builds and its clicks and frames.
 public class SceneTests
 {
     private static readonly string LaidOut = string.Join("\n", BoardData.TheBoards[0]);
@@ -23,7 +23,7 @@ public class SceneTests
     }
 
     [Fact]
-    public void J1_LaysOutTheBoardAtStartAndOnReset()
+    public void LaysOutTheBoardAtStartAndOnReset()
     {
         Assert.Equal(LaidOut, Scene.Board(world));
         Scene.Frame();
@@ -34,7 +34,7 @@ public class SceneTests
     }
 
     [Fact]
-    public void J2_MovesTheSelectedPieceWithAMoveButton()
+    public void MovesTheSelectedPieceWithAMoveButton()
     {
         Scene.Click(11, 1);
         Scene.Click(1, 5);
@@ -44,7 +44,7 @@ public class SceneTests
     }
 
     [Fact]
-    public void J3_PlayTestsPass()
+    public void PlayTestsPass()
     {
         Scene.Build(true);
         Scene.Frame();
@@ -52,7 +52,7 @@ public class SceneTests
     }
 
     [Fact]
-    public void J4_AgentsTakeTurnsUntilTheGameEnds()
+    public void AgentsTakeTurnsUntilTheGameEnds()
     {
         string red = Positions(AgentController.SideEnum.Red), white = Positions(AgentController.SideEnum.White);
         Scene.Frame();
@@ -72,7 +72,7 @@ public class SceneTests
     }
 
     [Fact]
-    public void J5_APersonsMoveIsAnsweredByTheAgent()
+    public void APersonsMoveIsAnsweredByTheAgent()
     {
         string red = Positions(AgentController.SideEnum.Red);
         Scene.Click(11, 1);
@@ -86,7 +86,7 @@ public class SceneTests
     }
 
     [Fact]
-    public void J6_SteppingTracesMovesAndPrintsWhitesGrid()
+    public void SteppingTracesMovesAndPrintsWhitesGrid()
     {
         Scene.Click(11, 0);
         Assert.Contains("GRID:     /WP/    /WP/    /WP/    /WP/", log.ToString());
@@ -95,7 +95,7 @@ public class SceneTests
     }
 
     [Fact]
-    public void J7_OptionBoxesTurnOnAndOff()
+    public void OptionBoxesTurnOnAndOff()
     {
         Scene.Click(11, 0);
         Scene.Click(11, 1);
